@@ -1,0 +1,7 @@
+namespace Cameras.CalbeFen.Entitys
+{
+    public class CalbeFenCameraInfo : ICameraInfo
+    {
+        public tSdkCameraDevInfo Camera { get; set; }
+    }
+}
