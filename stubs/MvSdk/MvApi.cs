@@ -2,7 +2,7 @@
 // simulated in memory. The sensor is 320 samples by 256 bands, starts on a reduced resolution preset
 // and offers Mono8, Mono10 and Mono12. A frame is a fixed scene scaled by exposure time and gain,
 // clipped to the format's bit depth and flipped by the hardware mirror settings.
-// Unplug() takes the device away, as pulling its cable would.
+// Unplug() stops its frames and reports the lost connection, as pulling its cable would.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
