@@ -31,7 +31,11 @@ namespace Cameras.CalbeFen
         {
             while (!ExitThread)
             {
-                if (MvApi.CameraGetImageBufferPriority(handle, out var head, out var value, 5000, 0) == CameraSdkStatus.CAMERA_STATUS_SUCCESS)
+                if ((captureOffset + 1) % cacheQuantity == callbackOffset)
+                {
+                    Thread.Sleep(1);
+                }
+                else if (MvApi.CameraGetImageBufferPriority(handle, out var head, out var value, 5000, 0) == CameraSdkStatus.CAMERA_STATUS_SUCCESS)
                 {
                     frames[captureOffset] = new FrameData
                     {

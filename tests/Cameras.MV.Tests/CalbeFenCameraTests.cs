@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -80,6 +81,18 @@ namespace Cameras.MV.Tests
             NextFrame();
             NextFrame();
             Assert.False(frames.TryTake(out _, 300));
+            var handled = new ManualResetEventSlim();
+            camera.GrabedData += data => handled.Wait();
+            for (int i = 0; i < 200; i++)
+            {
+                camera.SoftwareTrigger();
+            }
+            Thread.Sleep(300);
+            handled.Set();
+            for (int i = 0; i < 200; i++)
+            {
+                NextFrame();
+            }
         }
         [Fact]
         public void CloseCameraStopsGrabbingAndDoesNothingWhenClosed()
