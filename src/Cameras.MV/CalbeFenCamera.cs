@@ -11,6 +11,7 @@ namespace Cameras.CalbeFen
         private int handle;
         private CameraSdkStatus status;
         private CAMERA_SNAP_PROC CaptureCallback;
+        private CAMERA_CONNECTION_STATUS_CALLBACK ConnectionCallback;
         private tSdkCameraCapbility tCameraCapability;
         private Thread CaptureThread, CallbackThread;
         private bool ExitThread;

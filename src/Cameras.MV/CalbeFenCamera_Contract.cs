@@ -48,7 +48,7 @@ namespace Cameras.CalbeFen
             status = MvApi.CameraSetMediaType(handle, piMediaType);
             status = MvApi.CameraSetRawStartBit(handle, -1);
             CheckStatus(status);
-            status = MvApi.CameraSetConnectionStatusCallback(handle, new CAMERA_CONNECTION_STATUS_CALLBACK(ConnectionStatusCallback), IntPtr.Zero);
+            status = MvApi.CameraSetConnectionStatusCallback(handle, ConnectionCallback = new CAMERA_CONNECTION_STATUS_CALLBACK(ConnectionStatusCallback), IntPtr.Zero);
             CheckStatus(status);
             base.OpenCamera(param);
         }
