@@ -257,13 +257,13 @@ namespace Cameras.CalbeFen
             {
                 if (i % 2 == 0)
                 {
-                    buf2[i * 2] = (byte)(buf[i] >> 4);
-                    buf2[i * 2 + 1] = (byte)(((buf[i] & 0xf) << 4) + ((buf[i + 1] & 0xf0) >> 4));
+                    buf2[i * 2] = (byte)(buf[i * 3 / 2] >> 4);
+                    buf2[i * 2 + 1] = (byte)(((buf[i * 3 / 2] & 0xf) << 4) + ((buf[i * 3 / 2 + 1] & 0xf0) >> 4));
                 }
                 else
                 {
-                    buf2[i * 2] = (byte)(buf[i] & 0xf);
-                    buf2[i * 2 + 1] = (byte)(buf[i + 1]);
+                    buf2[i * 2] = (byte)(buf[i * 3 / 2] & 0xf);
+                    buf2[i * 2 + 1] = (byte)(buf[i * 3 / 2 + 1]);
                 }
             }           
             return buf2;
