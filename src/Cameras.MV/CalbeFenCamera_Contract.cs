@@ -251,7 +251,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.ExposureMode);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -268,7 +268,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.ExposureTime, EnumParamType.AcquisitionFrameRate);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -284,7 +284,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.Gain);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -303,7 +303,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.PixelFormat, EnumParamType.AcquisitionFrameRate);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -319,7 +319,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.TriggerActivation);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -335,7 +335,7 @@ namespace Cameras.CalbeFen
                 {
                     ParamChanged?.Invoke(EnumParamType.TriggerMode);
                 }
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {
@@ -385,7 +385,7 @@ namespace Cameras.CalbeFen
             try
             {
                 status = MvApi.CameraSoftTrigger(handle);
-                return true;
+                return status == CameraSdkStatus.CAMERA_STATUS_SUCCESS;
             }
             catch (Exception)
             {

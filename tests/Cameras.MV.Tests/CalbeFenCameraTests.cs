@@ -147,7 +147,7 @@ namespace Cameras.MV.Tests
             Assert.True(gain.Min < gain.Max);
         }
         [Fact]
-        public void PixelFormatShrinksFramesAndIgnoresFormatNotOffered()
+        public void PixelFormatShrinksFramesAndRejectsFormatNotOffered()
         {
             camera.OpenCamera();
             camera.SetPixelFormat(EnumPixelFormat.Mono8);
@@ -156,7 +156,7 @@ namespace Cameras.MV.Tests
             Assert.Equal(EnumPixelFormat.Mono8, frame.PixelFormat);
             Assert.Equal(frame.Samples * frame.Bands, frame.Values.Length);
             changes.Clear();
-            camera.SetPixelFormat(EnumPixelFormat.Mono16);
+            Assert.False(camera.SetPixelFormat(EnumPixelFormat.Mono16));
             Assert.Equal(EnumPixelFormat.Mono8, camera.GetPixelFormat().Value);
             Assert.Empty(changes);
         }
