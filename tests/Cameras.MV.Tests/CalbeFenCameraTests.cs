@@ -86,6 +86,7 @@ namespace Cameras.MV.Tests
             for (int i = 0; i < 200; i++)
             {
                 camera.SoftwareTrigger();
+                Thread.Sleep(1);
             }
             Thread.Sleep(300);
             handled.Set();
