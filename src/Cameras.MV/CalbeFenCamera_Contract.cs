@@ -129,10 +129,10 @@ namespace Cameras.CalbeFen
         }
         public override Gain GetGain()
         {
-            MvApi.CameraGetAnalogGainXRange(handle, out float max, out float min, out float step);
+            MvApi.CameraGetAnalogGainXRange(handle, out float min, out float max, out float step);
             status = MvApi.CameraGetAnalogGainX(handle, out var currentValue);
             CheckStatus(status);
-            return new Gain(min, max, currentValue);
+            return new Gain(max, min, currentValue);
         }
         public override PixelFormat GetPixelFormat()
         {
