@@ -178,7 +178,7 @@ namespace Cameras.CalbeFen
         }
         public override BandROI GetBandROI()
         {            
-            var fullWidth = tCameraCapability.sResolutionRange.iHeightMax;
+            var fullHeight = tCameraCapability.sResolutionRange.iHeightMax;
             var height = cacheQuantity;
             var inc = 16;
             tSdkImageResolution tSdkImageResolution;
@@ -187,7 +187,7 @@ namespace Cameras.CalbeFen
             var offset = tSdkImageResolution.iVOffsetFOV;
             var value = tSdkImageResolution.iHeightFOV;
             var lstZones = new List<BandZone>() {
-                new BandZone(0,fullWidth!=value,new Integer(fullWidth,0,     inc,offset),new Integer(fullWidth,height,inc,value))};
+                new BandZone(0,fullHeight!=value,new Integer(fullHeight,0,     inc,offset),new Integer(fullHeight,height,inc,value))};
             return new BandROI(lstZones);
         }
         public override TriggerActivation GetTriggerActivation()
