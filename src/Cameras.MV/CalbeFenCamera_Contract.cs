@@ -22,10 +22,10 @@ namespace Cameras.CalbeFen
         {
             var devInfo = senser.Camera;
             MvApi.CameraSetSysOption("NumBuffers", 127.ToString());
-            bool isStatus;
-            status = MvApi.CameraIsOpened(ref devInfo, out isStatus);
+            bool isOpened;
+            status = MvApi.CameraIsOpened(ref devInfo, out isOpened);
             CheckStatus(status);
-            if (!isStatus)
+            if (!isOpened)
             {
                 status = MvApi.CameraInit(ref devInfo, -1, -1, ref handle);
                 CheckStatus(status);
