@@ -105,8 +105,7 @@ namespace Cameras.CalbeFen
         }
         private tSdkMediaType[] GetTSdkMediaTypes(tSdkCameraCapbility cameraCapbility)
         {
-            tSdkMediaType[] mediaType = PtrToStructureArray<tSdkMediaType>(cameraCapbility.pMediaTypeDesc, cameraCapbility.iMediaTypdeDesc);
-            return mediaType;
+            return PtrToStructureArray<tSdkMediaType>(cameraCapbility.pMediaTypeDesc, cameraCapbility.iMediaTypdeDesc);
         }
         private T[] PtrToStructureArray<T>(IntPtr ptr, int arrayLength) where T : struct
         {
@@ -263,7 +262,7 @@ namespace Cameras.CalbeFen
                 else
                 {
                     buf2[i * 2] = (byte)(buf[i * 3 / 2] & 0xf);
-                    buf2[i * 2 + 1] = (byte)(buf[i * 3 / 2 + 1]);
+                    buf2[i * 2 + 1] = buf[i * 3 / 2 + 1];
                 }
             }           
             return buf2;
